@@ -1,3 +1,4 @@
+using Mediator;
 using WelreNo.CyleZo.API.PipelineBehaviors;
 
 namespace WelreNo.CyleZo.API.Configuration;

@@ -2,7 +2,6 @@ using WelreNo.CyleZo.API.Abstractions;
 using WelreNo.CyleZo.API.DTO.v1.Response;
 using WelreNo.CyleZo.API.Entities.Models;
 using WelreNo.CyleZo.API.Messaging;
-using WelreNo.CyleZo.API.Services.Classifier;
 using Microsoft.EntityFrameworkCore;
 using Serilog;
 using FluentResults;

@@ -68,13 +68,13 @@ public sealed class GetCurrentSpecialistPatientsHandler :
             x.UserFacility.FacilityId == request.FacilityId &&
             x.UserFacility.UserId == sessionClaims.UserId, cancellationToken);
 
-        // A user with no specialist record at this facility is reported as a missing user id
-        // rather than as unauthorized.
+        // A user with no specialist record at this facility is reported as a missing specialist,
+        // which the controller answers with 401.
         if (specialist == null)
         {
-            Log.Warning("Failed to get specialist. {@Error}", new UserIdNotFoundError());
+            Log.Warning("Failed to get specialist. {@Error}", new SpecialistIdNotFoundError());
 
-            return Result.Fail(new UserIdNotFoundError());
+            return Result.Fail(new SpecialistIdNotFoundError());
         }
         
         // A null SearchKey returns the specialist's patients unfiltered; otherwise only patients

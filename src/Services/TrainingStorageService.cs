@@ -42,7 +42,7 @@ public sealed class TrainingStorageService : ITrainingStorageService {
         if (commitFile.Exists) return Result.Fail(new TrainingStorageServiceTrainingAlreadyCommitedError());
         var file = GetEntryFile(directory, entryId);
         if (file == null || !file.Exists) return Result.Fail(new TrainingStorageServiceEntryNotRegisteredError());
-        var stream = file.OpenWrite();
+        var stream = file.Open(FileMode.Append);
         await data.CopyToAsync(stream);
         await stream.DisposeAsync();
         return Result.Ok();

@@ -173,11 +173,25 @@ public class FacilityController : ControllerBase
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status401Unauthorized)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
-    public IActionResult Delete([FromRoute][Required] Guid facilityId, CancellationToken token)
+    public async Task<IActionResult> Delete([FromRoute][Required] Guid facilityId, CancellationToken token)
     {
-        // Answers 501 for every id without consulting the mediator, so the declared 204 and 404
-        // responses are never produced.
-        return StatusCode(StatusCodes.Status501NotImplemented);
+        var result = await _mediator.Send(new DeleteFacility(facilityId), token);
+        if (result.IsSuccess)
+        {
+            return NoContent();
+        }
+
+        if (result.HasError<UnauthorizedUserError>())
+        {
+            return Unauthorized();
+        }
+
+        if (result.HasError<FacilityIdNotFoundError>())
+        {
+            return NotFound();
+        }
+
+        return BadRequest();
     }
 
     /// <summary>
@@ -189,11 +203,25 @@ public class FacilityController : ControllerBase
     [ProducesResponseType(typeof(FacilityStatisticsResponseDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status401Unauthorized)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
-    public IActionResult GetStatistics([FromRoute][Required] Guid? facilityId, CancellationToken token)
+    public async Task<IActionResult> GetStatistics([FromRoute][Required] Guid? facilityId, CancellationToken token)
     {
-        // Answers 501 without reading facilityId; the nullable parameter only affects binding, not
-        // the outcome.
-        return StatusCode(StatusCodes.Status501NotImplemented);
+        var result = await _mediator.Send(new GetFacilityStatistics(facilityId!.Value), token);
+        if (result.IsSuccess)
+        {
+            return Ok(result.Value);
+        }
+
+        if (result.HasError<UnauthorizedUserError>())
+        {
+            return Unauthorized();
+        }
+
+        if (result.HasError<FacilityIdNotFoundError>())
+        {
+            return NotFound();
+        }
+
+        return BadRequest();
     }
 
     /// <summary>
@@ -236,10 +264,25 @@ public class FacilityController : ControllerBase
     [ProducesResponseType(StatusCodes.Status204NoContent)]
     [ProducesResponseType(StatusCodes.Status401Unauthorized)]
     [ProducesResponseType(StatusCodes.Status404NotFound)]
-    public IActionResult RemovePatient([FromRoute][Required] Guid? facilityId, [FromRoute][Required] Guid? userProfileId, CancellationToken token)
+    public async Task<IActionResult> RemovePatient([FromRoute][Required] Guid? facilityId, [FromRoute][Required] Guid? userProfileId, CancellationToken token)
     {
-        // Answers 501 for every request; neither route id is read.
-        return StatusCode(StatusCodes.Status501NotImplemented);
+        var result = await _mediator.Send(new RemovePatient(facilityId!.Value, userProfileId!.Value), token);
+        if (result.IsSuccess)
+        {
+            return NoContent();
+        }
+
+        if (result.HasError<UnauthorizedUserError>())
+        {
+            return Unauthorized();
+        }
+
+        if (result.HasError<FacilityIdNotFoundError>() || result.HasError<PatientIdNotFoundError>())
+        {
+            return NotFound();
+        }
+
+        return BadRequest();
     }
 
     /// <summary>
@@ -256,7 +299,7 @@ public class FacilityController : ControllerBase
     {
         // Only the password is sent on; the command carries no facility id, so the target is
         // resolved from the caller by the handler.
-        var result = await _mediator.Send(new SetFacilityOwnerPassword(body.Password), token);
+        var result = await _mediator.Send(new SetFacilityOwnerPassword(body.password), token);
 
         if (result.IsSuccess)
         {

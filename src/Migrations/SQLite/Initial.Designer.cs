@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace WelreNo.CyleZo.API.Migrations.SQLite
 {
-    [DbContext(typeof(SqLiteDbContext))]
-    [Migration("20231107130838_Initial")]
     public partial class Initial : Migration
     {
 

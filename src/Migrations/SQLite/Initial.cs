@@ -10,5 +10,9 @@ namespace WelreNo.CyleZo.API.Migrations.SQLite
     [Migration("20231107130838_Initial")]
     public partial class Initial : Migration
     {
+        protected override void Up(MigrationBuilder migrationBuilder) =>
+            InitialSchema.Up(migrationBuilder, "Sqlite:Autoincrement", true);
+
+        protected override void Down(MigrationBuilder migrationBuilder) => InitialSchema.Down(migrationBuilder);
     }
 }

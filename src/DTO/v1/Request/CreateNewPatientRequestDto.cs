@@ -1,0 +1,6 @@
+namespace WelreNo.CyleZo.API.DTO.v1.Request;
+
+public class CreateNewPatientRequestDto
+{
+    public string Name { get; set; } = string.Empty;
+}

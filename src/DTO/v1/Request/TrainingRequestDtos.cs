@@ -1,0 +1,22 @@
+namespace WelreNo.CyleZo.API.DTO.v1.Request;
+
+public class CreateTrainingRequestDto
+{
+    public Guid PatentId { get; set; }
+    public Guid TrainingTemplateId { get; set; }
+    public DateTime? ScheduletDate { get; set; }
+    public string? Comment { get; set; }
+}
+
+/// <summary>Fields left out stay as they are.</summary>
+public class UpdateTrainingRequestDto
+{
+    public Guid? TrainingTemplateId { get; set; }
+    public string? Comment { get; set; }
+    public string? Data { get; set; }
+}
+
+public class TrainingDataEntryRqeuestDto
+{
+    public string[] Ids { get; set; } = Array.Empty<string>();
+}
