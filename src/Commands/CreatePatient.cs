@@ -77,7 +77,7 @@ public sealed class CreatePatientHandler : ICommandHandler<CreatePatient, Patien
         var user = new User { Name = name };
         var patient = new Patient
         {
-            UserFacility = new UserFacility { User = user, UserId = user.Uuid, Facility = facility, FacilityId = facilityId, Role = Role.Patient },
+            UserFacility = new UserFacility { User = user, Facility = facility, Role = Role.Patient },
             Specialist = specialist,
         };
         _patientRepository.Add(patient);

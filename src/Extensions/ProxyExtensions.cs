@@ -30,7 +30,7 @@ public static class ProxyExtensions
         using var answer = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
         var response = context.Response;
         response.StatusCode = (int) answer.StatusCode;
-        foreach (var (name, value) in answer.Headers.Concat(answer.Content.Headers))
+        foreach (var (name, value) in answer.Headers.NonValidated.Concat(answer.Content.Headers.NonValidated))
         {
             if (name.Equals("Transfer-Encoding", StringComparison.OrdinalIgnoreCase)) continue;
             response.Headers[name] = value.ToArray();

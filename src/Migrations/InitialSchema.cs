@@ -6,11 +6,12 @@ namespace WelreNo.CyleZo.API.Migrations;
 
 /// <summary>
 /// The tables both Initial migrations create; each provider names its own annotation for
-/// database-generated ids.
+/// database-generated ids and its column types for the reference rows.
 /// </summary>
 internal static class InitialSchema
 {
-    public static void Up(MigrationBuilder migrationBuilder, string identityAnnotation, object identityValue)
+    public static void Up(MigrationBuilder migrationBuilder, string identityAnnotation, object identityValue,
+        string guidType, string textType)
     {
         OperationBuilder<AddColumnOperation> Id(ColumnsBuilder table) =>
             table.Column<long>(nullable: false).Annotation(identityAnnotation, identityValue);
@@ -85,12 +86,12 @@ internal static class InitialSchema
             migrationBuilder.CreateIndex($"IX_{table}_Uuid", table, "Uuid", unique: true);
         }
 
-        migrationBuilder.InsertData("TrainingTemplates", new[] { "Uuid", "Name" }, new object[,]
+        migrationBuilder.InsertData("TrainingTemplates", new[] { "Uuid", "Name" }, new[] { guidType, textType }, new object[,]
         {
             { new Guid("5d1c7e3a-8f0b-4b8e-9a51-0c2f6d7e1a01"), "Gait training" },
             { new Guid("5d1c7e3a-8f0b-4b8e-9a51-0c2f6d7e1a02"), "Balance training" },
         });
-        migrationBuilder.InsertData("ClassificationPackages", new[] { "Uuid", "NameId" }, new object[,]
+        migrationBuilder.InsertData("ClassificationPackages", new[] { "Uuid", "NameId" }, new[] { guidType, textType }, new object[,]
         {
             { new Guid("9b0e4f6c-2a7d-4c3e-8f15-3e6a1b2c4d01"), "gait" },
         });

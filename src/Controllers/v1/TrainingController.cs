@@ -275,7 +275,7 @@ public class TrainingController : ControllerBase
 
         if (result.IsSuccess)
         {
-            return CreatedAtAction("GetTrainingDataEntry", new { entryId = result.Value.Single().Id }, result.Value.Single());
+            return CreatedAtAction("GetTrainingDataEntry", new { trainingId, entryId = result.Value.Single().Id }, result.Value.Single());
         }
 
         return BadRequest();

@@ -12,7 +12,8 @@ namespace WelreNo.CyleZo.API.Migrations.MariaDb
     public partial class Initial : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder) =>
-            InitialSchema.Up(migrationBuilder, "MySql:ValueGenerationStrategy", MySqlValueGenerationStrategy.IdentityColumn);
+            InitialSchema.Up(migrationBuilder, "MySql:ValueGenerationStrategy", MySqlValueGenerationStrategy.IdentityColumn,
+                "char(36)", "longtext");
 
         protected override void Down(MigrationBuilder migrationBuilder) => InitialSchema.Down(migrationBuilder);
     }

@@ -11,7 +11,7 @@ namespace WelreNo.CyleZo.API.Migrations.SQLite
     public partial class Initial : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder) =>
-            InitialSchema.Up(migrationBuilder, "Sqlite:Autoincrement", true);
+            InitialSchema.Up(migrationBuilder, "Sqlite:Autoincrement", true, "TEXT", "TEXT");
 
         protected override void Down(MigrationBuilder migrationBuilder) => InitialSchema.Down(migrationBuilder);
     }
