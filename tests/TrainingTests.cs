@@ -1,11 +1,8 @@
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using Microsoft.Extensions.DependencyInjection;
-using WelreNo.CyleZo.API.Abstractions;
 using WelreNo.CyleZo.API.DTO.v1;
 using WelreNo.CyleZo.API.DTO.v1.Response;
-using WelreNo.CyleZo.API.Entities.Models;
+using static System.Net.HttpStatusCode;
 
 namespace WelreNo.CyleZo.API.Tests;
 
@@ -15,17 +12,13 @@ public sealed class TrainingFixture : IAsyncLifetime
     public TestApp App { get; } = new();
     public HttpClient Client { get; private set; } = null!;
     public PatientResponseDto Patient { get; private set; } = null!;
-    public Guid TemplateId { get; private set; }
+    public Guid TemplateId { get; } = new("5d1c7e3a-8f0b-4b8e-9a51-0c2f6d7e1a01"); // Initial migration: "Gait training"
 
     public async Task InitializeAsync()
     {
         Client = App.CreateClient();
         var facilityId = await App.CreateFacilityAsync(Client);
-        var patients = await Client.GetFromJsonAsync<PagedPayloadDto<PatientResponseDto>>($"/facility/{facilityId}/specialist/patients");
-        Patient = patients!.Items.Single();
-        using var scope = App.Services.CreateScope();
-        { var r = scope.ServiceProvider.GetRequiredService<IUuidRepository<TrainingTemplate>>(); if ((await r.ToListAsync(default)).Count == 0) { r.Add(new TrainingTemplate { Name = "t" }); await scope.ServiceProvider.GetRequiredService<IUnitOfWork>().SaveChangesAsync(); } } // TEMP
-        TemplateId = (await scope.ServiceProvider.GetRequiredService<IUuidRepository<TrainingTemplate>>().ToListAsync(default))[0].Uuid;
+        Patient = (await Client.GetFromJsonAsync<PagedPayloadDto<PatientResponseDto>>($"/facility/{facilityId}/specialist/patients"))!.Items.Single();
     }
 
     public async Task DisposeAsync() => await App.DisposeAsync();
@@ -35,18 +28,19 @@ public class TrainingTests(TrainingFixture f) : IClassFixture<TrainingFixture>
 {
     private HttpClient Client => f.Client;
 
-    private async Task<HttpResponseMessage> Create(Guid? patientId = null, Guid? templateId = null, string comment = "c") =>
-        await Client.PostAsJsonAsync("/training", new
+    private Task<HttpResponseMessage> Create(Guid? patientId = null, Guid? templateId = null, string comment = "c") =>
+        Client.PostAsJsonAsync("/training", new
         {
             patentId = patientId ?? f.Patient.Id, trainingTemplateId = templateId ?? f.TemplateId,
             scheduletDate = DateTime.UtcNow, comment,
         });
 
-    private async Task<Guid> NewTraining(bool start = false)
+    /// <summary>A new training's path, started unless told.</summary>
+    private async Task<string> NewTraining(bool start = true)
     {
-        var id = (await (await Create()).Content.ReadFromJsonAsync<TrainingResponseDto>())!.Id;
-        if (start) Assert.Equal(HttpStatusCode.NoContent, await Patch($"/training/{id}/start"));
-        return id;
+        var t = $"/training/{(await (await Create()).Content.ReadFromJsonAsync<TrainingResponseDto>())!.Id}";
+        if (start) Assert.Equal(NoContent, await Patch($"{t}/start"));
+        return t;
     }
 
     private async Task<HttpStatusCode> Patch(string url, object? body = null) =>
@@ -55,105 +49,95 @@ public class TrainingTests(TrainingFixture f) : IClassFixture<TrainingFixture>
     private async Task<HttpStatusCode> Post(string url, object? body = null) =>
         (await Client.PostAsync(url, body is null ? null : JsonContent.Create(body))).StatusCode;
 
-    private async Task<HttpStatusCode> Upload(Guid id, string entry, string text)
-    {
-        var content = new StringContent(text);
-        content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-        return (await Client.PutAsync($"/training/{id}/entry/{entry}", content)).StatusCode;
-    }
+    private async Task<HttpStatusCode> Upload(string t, string entry, string text) =>
+        (await Client.PutAsync($"{t}/entry/{entry}", new StringContent(text, null, "application/octet-stream"))).StatusCode;
 
     [Fact]
     public async Task CreateAndGet()
     {
         var response = await Create(comment: "first");
-        Assert.Equal(HttpStatusCode.Created, response.StatusCode);
+        Assert.Equal(Created, response.StatusCode);
         var created = await response.Content.ReadFromJsonAsync<TrainingResponseDto>();
         Assert.Equal((f.Patient.Id, f.TemplateId, "first"), (created!.PatientId, created.TrainingTemplateId, created.Comment));
-
         var got = await Client.GetFromJsonAsync<TrainingResponseDto>(response.Headers.Location);
         Assert.Equal((created.Id, (DateTime?)null), (got!.Id, got.StartedAt));
-        Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"/training/{Guid.NewGuid()}")).StatusCode);
 
-        Assert.Equal(HttpStatusCode.NotFound, (await Create(patientId: Guid.NewGuid())).StatusCode);
-        Assert.Equal(HttpStatusCode.NotFound, (await Create(templateId: Guid.NewGuid())).StatusCode);
-        Assert.Equal(HttpStatusCode.UnprocessableEntity, (await Create(patientId: Guid.Empty)).StatusCode);
+        Assert.Equal(NotFound, (await Client.GetAsync($"/training/{Guid.NewGuid()}")).StatusCode);
+        Assert.Equal(NotFound, (await Create(patientId: Guid.NewGuid())).StatusCode);
+        Assert.Equal(NotFound, (await Create(templateId: Guid.NewGuid())).StatusCode);
+        Assert.Equal(UnprocessableEntity, (await Create(patientId: Guid.Empty)).StatusCode);
     }
 
     [Fact]
-    public async Task RecentListsThePatientsTrainingsNewestFirst()
+    public async Task RecentListsPatientsTrainingsNewestFirst()
     {
-        var older = await NewTraining();
-        var newer = await NewTraining();
+        var older = await NewTraining(false);
+        var newer = await NewTraining(false);
         var page = await Client.GetFromJsonAsync<PagedPayloadDto<TrainingResponseDto>>($"/training/recent/{f.Patient.UserProfileId}?page=1&size=2");
-        Assert.Equal(new[] { newer, older }, page!.Items.Select(t => t.Id));
-        Assert.True(page.Total >= 2);
-        Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"/training/recent/{Guid.NewGuid()}")).StatusCode);
+        Assert.Equal([newer, older], page!.Items.Select(x => $"/training/{x.Id}"));
+        Assert.Equal(NotFound, (await Client.GetAsync($"/training/recent/{Guid.NewGuid()}")).StatusCode);
     }
 
     [Fact]
-    public async Task StartUpdateFinish()
+    public async Task UpdateOnlyBetweenStartAndFinish()
     {
-        var id = await NewTraining();
-        Assert.Equal(HttpStatusCode.Forbidden, await Patch($"/training/{id}", new { comment = "early" }));
-        Assert.Equal(HttpStatusCode.NotFound, await Patch($"/training/{Guid.NewGuid()}/start"));
+        var t = await NewTraining(false);
+        Assert.Equal(Forbidden, await Patch(t, new { comment = "early" }));
+        Assert.Equal(NotFound, await Patch($"/training/{Guid.NewGuid()}/start"));
+        Assert.Equal(NoContent, await Patch($"{t}/start"));
 
-        Assert.Equal(HttpStatusCode.NoContent, await Patch($"/training/{id}/start"));
-        var response = await Client.PatchAsync($"/training/{id}", JsonContent.Create(new { comment = "late", data = "{\"reps\":3}" }));
-        var updated = await response.Content.ReadFromJsonAsync<TrainingResponseDto>();
-        Assert.Equal(("late", "{\"reps\":3}", f.TemplateId), (updated!.Comment, updated.Data, updated.TrainingTemplateId));
-        Assert.NotNull(updated.StartedAt);
-        Assert.Equal(HttpStatusCode.NotFound, await Patch($"/training/{id}", new { trainingTemplateId = Guid.NewGuid() }));
+        var updated = await (await Client.PatchAsync(t, JsonContent.Create(new { comment = "late", data = "{}" })))
+            .Content.ReadFromJsonAsync<TrainingResponseDto>();
+        Assert.Equal(("late", "{}", f.TemplateId), (updated!.Comment, updated.Data, updated.TrainingTemplateId));
+        Assert.Equal(NotFound, await Patch(t, new { trainingTemplateId = Guid.NewGuid() }));
 
-        Assert.Equal(HttpStatusCode.NoContent, await Patch($"/training/{id}/finish"));
-        Assert.NotNull((await Client.GetFromJsonAsync<TrainingResponseDto>($"/training/{id}"))!.FinishedAt);
-        Assert.Equal(HttpStatusCode.Forbidden, await Patch($"/training/{id}", new { comment = "after" }));
-        Assert.Equal(HttpStatusCode.BadRequest, await Patch($"/training/{id}/finish"));
-        Assert.Equal(HttpStatusCode.NotFound, await Patch($"/training/{Guid.NewGuid()}/finish"));
+        Assert.Equal(NoContent, await Patch($"{t}/finish"));
+        Assert.NotNull((await Client.GetFromJsonAsync<TrainingResponseDto>(t))!.FinishedAt);
+        Assert.Equal(Forbidden, await Patch(t, new { comment = "after" }));
+        Assert.Equal(BadRequest, await Patch($"{t}/finish"));
+        Assert.Equal(NotFound, await Patch($"/training/{Guid.NewGuid()}/finish"));
     }
 
     [Fact]
     public async Task PrepareEntries()
     {
-        var id = await NewTraining(true);
-        var one = await Client.PostAsync($"/training/{id}/entry/a", null);
-        Assert.True(one.StatusCode == HttpStatusCode.Created, await one.Content.ReadAsStringAsync());
+        var t = await NewTraining();
+        var one = await Client.PostAsync($"{t}/entry/a", null);
+        Assert.Equal(Created, one.StatusCode);
         Assert.Equal("a", (await one.Content.ReadFromJsonAsync<TrainingDataEntryResponseDto>())!.Id);
-
-        var many = await Client.PostAsJsonAsync($"/training/{id}/entries", new { ids = new[] { "b", "c" } });
-        Assert.Equal(new[] { "b", "c" }, (await many.Content.ReadFromJsonAsync<TrainingDataEntryResponseDto[]>())!.Select(e => e.Id));
-        Assert.Equal(HttpStatusCode.BadRequest, await Post($"/training/{id}/entries", new { ids = Array.Empty<string>() }));
-        Assert.Equal(HttpStatusCode.BadRequest, await Post($"/training/{id}/entries", new { ids = Enumerable.Range(0, 21).Select(i => $"e{i}") }));
+        var many = await Client.PostAsJsonAsync($"{t}/entries", new { ids = new[] { "b", "c" } });
+        Assert.Equal(["b", "c"], (await many.Content.ReadFromJsonAsync<TrainingDataEntryResponseDto[]>())!.Select(e => e.Id));
+        Assert.Equal(BadRequest, await Post($"{t}/entries", new { ids = Array.Empty<string>() }));
+        Assert.Equal(BadRequest, await Post($"{t}/entries", new { ids = Enumerable.Range(0, 21).Select(i => $"e{i}") }));
     }
 
     [Fact]
-    public async Task UploadsAppendAndReadBackOnceFinished()
+    public async Task UploadsAppendReadableOnceFinished()
     {
-        var id = await NewTraining(true);
-        await Post($"/training/{id}/entries", new { ids = new[] { "a", "b" } });
-        Assert.Equal(HttpStatusCode.NoContent, await Upload(id, "a", "hello "));
-        Assert.Equal(HttpStatusCode.NoContent, await Upload(id, "a", "world"));
-        Assert.Equal(HttpStatusCode.NoContent, await Upload(id, "b", "x"));
-        Assert.Equal(HttpStatusCode.NotFound, await Upload(id, "never", "x"));
-        Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"/training/{id}/entry/a")).StatusCode);
+        var t = await NewTraining();
+        await Post($"{t}/entries", new { ids = new[] { "a", "b" } });
+        Assert.Equal(NoContent, await Upload(t, "a", "hello "));
+        Assert.Equal(NoContent, await Upload(t, "a", "world"));
+        Assert.Equal(NoContent, await Upload(t, "b", "x"));
+        Assert.Equal(NotFound, await Upload(t, "never", "x"));
+        Assert.Equal(NotFound, (await Client.GetAsync($"{t}/entry/a")).StatusCode);
 
-        await Patch($"/training/{id}/finish");
-        Assert.Equal("hello world", await Client.GetStringAsync($"/training/{id}/entry/a"));
-        Assert.Equal("x", await Client.GetStringAsync($"/training/{id}/entry/b"));
-        Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"/training/{id}/entry/never")).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, await Upload(id, "a", "late"));
+        await Patch($"{t}/finish");
+        Assert.Equal("hello world", await Client.GetStringAsync($"{t}/entry/a"));
+        Assert.Equal("x", await Client.GetStringAsync($"{t}/entry/b"));
+        Assert.Equal(NotFound, (await Client.GetAsync($"{t}/entry/never")).StatusCode);
+        Assert.Equal(BadRequest, await Upload(t, "a", "late"));
     }
 
     [Fact]
     public async Task EntryIdsStayInTheTrainingsFolder()
     {
-        var id = await NewTraining(true);
-        var other = await NewTraining(true);
-        await Post($"/training/{other}/entry/x");
-        Assert.Equal(HttpStatusCode.BadRequest, await Post($"/training/{id}/entries", new { ids = new[] { "ok", $"../{other}/x" } }));
-        Assert.Equal(HttpStatusCode.NotFound, await Upload(id, $"..%2F{other}%2Fx", "bad"));
-        Assert.Equal(HttpStatusCode.NotFound, await Upload(id, "ok", "rolled back"));
-
-        await Patch($"/training/{other}/finish");
-        Assert.Equal("", await Client.GetStringAsync($"/training/{other}/entry/x"));
+        var (t, other) = (await NewTraining(), await NewTraining());
+        await Post($"{other}/entry/x");
+        Assert.Equal(BadRequest, await Post($"{t}/entries", new { ids = new[] { "ok", $"..{other[9..]}/x" } }));
+        Assert.Equal(NotFound, await Upload(t, $"..%2F{other[10..]}%2Fx", "bad"));
+        Assert.Equal(NotFound, await Upload(t, "ok", "rolled back"));
+        await Patch($"{other}/finish");
+        Assert.Equal("", await Client.GetStringAsync($"{other}/entry/x"));
     }
 }

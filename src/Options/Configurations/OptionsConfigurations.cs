@@ -1,89 +1,26 @@
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Options;
+namespace WelreNo.CyleZo.API.Options.Configurations;
 
-namespace WelreNo.CyleZo.API.Options.Configurations
+/// <summary>Binds the options to their own section, as MockDeviceSerialNumberOptionsConfiguration does.</summary>
+public abstract class SectionOptionsConfiguration<T>(IConfiguration configuration, string sectionName) : IConfigureOptions<T>
+    where T : class
 {
-    public sealed class DatabaseOptionsConfiguration : IConfigureOptions<DatabaseOptions>
-    {
-        private const string SectionName = "Database";
-        private readonly IConfiguration _configuration;
-
-        public DatabaseOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(DatabaseOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
-
-    public sealed class MailOptionsConfiguration : IConfigureOptions<MailOptions>
-    {
-        private const string SectionName = "Mail";
-        private readonly IConfiguration _configuration;
-
-        public MailOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(MailOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
-
-    public sealed class LicenseOptionsConfiguration : IConfigureOptions<LicenseOptions>
-    {
-        private const string SectionName = "License";
-        private readonly IConfiguration _configuration;
-
-        public LicenseOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(LicenseOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
-
-    public sealed class TrainingStorageOptionsConfiguration : IConfigureOptions<TrainingStorageOptions>
-    {
-        private const string SectionName = "TrainingStorage";
-        private readonly IConfiguration _configuration;
-
-        public TrainingStorageOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(TrainingStorageOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
-
-    public sealed class MockWifiOptionsConfiguration : IConfigureOptions<MockWifiOptions>
-    {
-        private const string SectionName = "Mock:Wifi";
-        private readonly IConfiguration _configuration;
-
-        public MockWifiOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(MockWifiOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
-
-    public sealed class SystemCommandOptionsConfiguration : IConfigureOptions<SystemCommandOptions>
-    {
-        private const string SectionName = "SystemCommand";
-        private readonly IConfiguration _configuration;
-
-        public SystemCommandOptionsConfiguration(IConfiguration configuration)
-        {
-            _configuration = configuration;
-        }
-
-        public void Configure(SystemCommandOptions options) =>
-            _configuration.GetSection(SectionName).Bind(options);
-    }
+    public void Configure(T options) => configuration.GetSection(sectionName).Bind(options);
 }
+
+public sealed class DatabaseOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<DatabaseOptions>(configuration, "Database");
+
+public sealed class MailOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<MailOptions>(configuration, "Mail");
+
+public sealed class LicenseOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<LicenseOptions>(configuration, "License");
+
+public sealed class TrainingStorageOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<TrainingStorageOptions>(configuration, "TrainingStorage");
+
+public sealed class MockWifiOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<MockWifiOptions>(configuration, "Mock:Wifi");
+
+public sealed class SystemCommandOptionsConfiguration(IConfiguration configuration)
+    : SectionOptionsConfiguration<SystemCommandOptions>(configuration, "SystemCommand");
