@@ -21,18 +21,14 @@ internal static class InitialSchema
             Id = Id(t), Uuid = t.Column<Guid>(nullable: false), Name = t.Column<string>(nullable: false),
             Username = t.Column<string>(nullable: false), PasswordHash = t.Column<string>(nullable: true),
         }, constraints: t => t.PrimaryKey("PK_Users", x => x.Id));
-        migrationBuilder.CreateTable("Facilities", t => new
+        foreach (var (table, nameColumn) in new[] { ("Facilities", "Name"), ("TrainingTemplates", "Name"), ("ClassificationPackages", "NameId") })
         {
-            Id = Id(t), Uuid = t.Column<Guid>(nullable: false), Name = t.Column<string>(nullable: false),
-        }, constraints: t => t.PrimaryKey("PK_Facilities", x => x.Id));
-        migrationBuilder.CreateTable("TrainingTemplates", t => new
-        {
-            Id = Id(t), Uuid = t.Column<Guid>(nullable: false), Name = t.Column<string>(nullable: false),
-        }, constraints: t => t.PrimaryKey("PK_TrainingTemplates", x => x.Id));
-        migrationBuilder.CreateTable("ClassificationPackages", t => new
-        {
-            Id = Id(t), Uuid = t.Column<Guid>(nullable: false), NameId = t.Column<string>(nullable: false),
-        }, constraints: t => t.PrimaryKey("PK_ClassificationPackages", x => x.Id));
+            migrationBuilder.CreateTable(table, t => new
+            {
+                Id = Id(t), Uuid = t.Column<Guid>(nullable: false), Name = t.Column<string>(name: nameColumn, nullable: false),
+            }, constraints: t => t.PrimaryKey($"PK_{table}", x => x.Id));
+        }
+
         foreach (var table in new[] { "Users", "Facilities", "TrainingTemplates", "ClassificationPackages" })
         {
             migrationBuilder.CreateIndex($"IX_{table}_Uuid", table, "Uuid", unique: true);
