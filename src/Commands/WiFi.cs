@@ -1,5 +1,4 @@
 using FluentResults;
-using WelreNo.CyleZo.API.Extensions;
 using WelreNo.CyleZo.API.Messaging;
 using WelreNo.CyleZo.API.Services.WiFiManager;
 
