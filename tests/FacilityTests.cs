@@ -26,6 +26,12 @@ public class FacilityTests
         Assert.Equal("Renamed", (await owner.GetFromJsonAsync<JsonElement>($"/facility/{id}/name")).GetProperty("name").GetString());
         // The owner's mock patient is counted.
         Assert.Equal(1, (await owner.GetFromJsonAsync<JsonElement>($"/facility/{id}/statistics")).GetProperty("patientCount").GetInt32());
+        // With no account added, neither the mock patient nor a made patient owns the next facility.
+        await owner.PostAsJsonAsync($"/facility/{id}/patient", new { name = "Pat" });
+        var second = await owner.PostAsJsonAsync("/facility", new { name = "B", welcomeCardCode = TestApp.SerialNumber });
+        Assert.Equal(HttpStatusCode.Created, second.StatusCode);
+        Assert.Equal("owner", (await owner.GetFromJsonAsync<JsonElement>("/user")).GetProperty("username").GetString());
+        Assert.Equal(2, (await owner.GetFromJsonAsync<JsonElement>("/facility?page=1&size=5")).GetProperty("total").GetInt32());
 
         Assert.Equal(HttpStatusCode.NoContent, (await owner.DeleteAsync($"/facility/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await owner.DeleteAsync($"/facility/{id}")).StatusCode);

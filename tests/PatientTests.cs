@@ -56,6 +56,8 @@ public class PatientTests
         Assert.Contains(all, p => p.Id == alice.Id);
         Assert.Contains(all, p => p.Id == anonymous.Id);
         Assert.Equal([alice.Id], (await ListAsync(client, url + "?SearchKey=lic")).Select(p => p.Id));
+        var page = (await client.GetFromJsonAsync<PagedPayloadDto<PatientResponseDto>>(url + "?page=1&size=1"))!;
+        Assert.Equal((1, all.Count), (page.Items.Count(), page.Total));
     }
 
     [Fact]

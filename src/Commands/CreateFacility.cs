@@ -61,7 +61,9 @@ public sealed class CreateFacilityHandler : ICommandHandler<CreateFacility, Crea
             return Result.Fail(new InvalidWelcomeCardCodeError());
         }
 
-        var owner = await _userRepository.FirstOrDefaultAsync(q => q.OrderByDescending(u => u.Id), cancellationToken);
+        // Users that this API makes as patients are not registered accounts.
+        var owner = await _userRepository.FirstOrDefaultAsync(q => q
+            .Where(u => !u.UserFacilities.Any(uf => uf.Role == Role.Patient)).OrderByDescending(u => u.Id), cancellationToken);
         if (owner is null)
         {
             return Result.Fail(new UserIdNotFoundError());

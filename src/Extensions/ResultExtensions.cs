@@ -8,13 +8,6 @@ namespace WelreNo.CyleZo.API.Extensions;
 
 public static class ResultExtensions
 {
-    /// <summary>Wraps the items as one successful page holding all of them.</summary>
-    public static Result<PagedPayloadDto<T>> ToPagedPayload<T>(this IEnumerable<T> items)
-    {
-        var list = items.ToList();
-        return Result.Ok(new PagedPayloadDto<T> { Items = list, Page = 1, Size = list.Count, Total = list.Count });
-    }
-
     /// <summary>Answers the requested page of the items.</summary>
     public static PagedPayloadDto<T> ToPagedPayload<T>(this IEnumerable<T> items, PageableDto pageable)
     {

@@ -86,6 +86,6 @@ public sealed class GetCurrentSpecialistPatientsHandler :
                 request.Filter.SearchKey,
             cancellationToken);
         
-        return patients.Select(x => x.ToPatientInfoDto()).ToPagedPayload();
+        return patients.Select(x => x.ToPatientInfoDto()).ToPagedPayload(request.Pageable);
     }
 }
