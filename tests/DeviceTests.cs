@@ -48,6 +48,20 @@ public class DeviceTests
         Assert.Equal(0, (await client.GetFromJsonAsync<JsonElement>("/device/wifi/known")).GetArrayLength());
     }
 
+    [Theory]
+    [InlineData("local")]
+    [InlineData(SSHSystemCommandService.Type)]
+    public async Task CommandsKeepQuotesAndLargeOutput(string type)
+    {
+        Environment.SetEnvironmentVariable("PATH", Path.GetFullPath("../../../../stubs", AppContext.BaseDirectory) + ":" + Environment.GetEnvironmentVariable("PATH"));
+        ISystemCommandService service = type == "local" ? new SystemCommandService(new()) : new SSHSystemCommandService(new());
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(20));
+        var result = await service.Run("printf '%s' 'a\"b\\c'; head -c 100000 /dev/zero", timeout.Token);
+
+        Assert.True(result.Success);
+        Assert.Equal(("a\"b\\c", 100005), (result.Output[..5], result.Output.Length));
+    }
+
     private sealed class Recorder(Func<string, SystemCommandResult> answer) : ISystemCommandService
     {
         public List<string> Commands { get; } = [];

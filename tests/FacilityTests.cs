@@ -23,7 +23,7 @@ public class FacilityTests
         var renamed = await (await owner.PatchAsJsonAsync($"/facility/{id}", new { name = "Renamed" })).Content.ReadFromJsonAsync<JsonElement>();
         Assert.Equal("Renamed", renamed.GetProperty("name").GetString());
         Assert.Equal("Renamed", (await owner.GetFromJsonAsync<JsonElement>($"/facility/{id}")).GetProperty("name").GetString());
-        Assert.Equal("Renamed", (await owner.GetFromJsonAsync<JsonElement>($"/facility/{id}/name")).GetProperty("name").GetString());
+        Assert.Equal("Renamed", (await app.CreateClient().GetFromJsonAsync<JsonElement>($"/facility/{id}/name")).GetProperty("name").GetString());
         // The owner's mock patient is counted.
         Assert.Equal(1, (await owner.GetFromJsonAsync<JsonElement>($"/facility/{id}/statistics")).GetProperty("patientCount").GetInt32());
         // With no account added, neither the mock patient nor a made patient owns the next facility.
@@ -61,7 +61,7 @@ public class FacilityTests
         await app.CreateFacilityAsync(mine);
         var foreign = await app.CreateFacilityAsync(other, "Other");
 
-        foreach (var url in new[] { $"/facility/{foreign}", $"/facility/{foreign}/name", $"/facility/{foreign}/statistics" })
+        foreach (var url in new[] { $"/facility/{foreign}", $"/facility/{foreign}/statistics" })
         {
             Assert.Equal(HttpStatusCode.Unauthorized, (await mine.GetAsync(url)).StatusCode);
         }

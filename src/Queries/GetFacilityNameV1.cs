@@ -4,7 +4,6 @@ using WelreNo.CyleZo.API.DTO.v1.Response;
 using WelreNo.CyleZo.API.Entities.Models;
 using WelreNo.CyleZo.API.Errors;
 using WelreNo.CyleZo.API.Messaging;
-using WelreNo.CyleZo.API.Session;
 
 namespace WelreNo.CyleZo.API.Queries;
 
@@ -13,22 +12,14 @@ public sealed record GetFacilityNameV1(Guid FacilityId) : IQuery<FacilityNameRes
 public sealed class GetFacilityNameV1Handler : IQueryHandler<GetFacilityNameV1, FacilityNameResponseDto>
 {
     private readonly IUuidRepository<Facility> _facilityRepository;
-    private readonly ISessionStore _sessionStore;
 
-    public GetFacilityNameV1Handler(IUuidRepository<Facility> facilityRepository, ISessionStore sessionStore)
+    public GetFacilityNameV1Handler(IUuidRepository<Facility> facilityRepository)
     {
         _facilityRepository = facilityRepository;
-        _sessionStore = sessionStore;
     }
 
     public async ValueTask<Result<FacilityNameResponseDto>> Handle(GetFacilityNameV1 request, CancellationToken cancellationToken)
     {
-        var sessionClaims = await _sessionStore.GetSessionClaimAsync(cancellationToken);
-        if (sessionClaims is null || !sessionClaims.HasAccessToFacility(request.FacilityId))
-        {
-            return Result.Fail(new UnauthorizedUserError());
-        }
-
         return await _facilityRepository.GetByIdAsync(request.FacilityId, cancellationToken) is { } facility
             ? new FacilityNameResponseDto { Name = facility.Name }
             : Result.Fail(new FacilityIdNotFoundError());

@@ -16,20 +16,30 @@ public class SSHSystemCommandService : ISystemCommandService {
     public async Task<SystemCommandResult> Run(string command, CancellationToken cancellationToken) {
         string host = await GetHostIp(cancellationToken);
         string user = _options.User ?? "root";
-        string password = _options.Password != null ? $":{_options.Password}" : "";
-
-        var process = Process.Start(new ProcessStartInfo(Type) {
-            Arguments = $"-o StrictHostKeyChecking=no {user}{password}@{host} \"{command}\"",
+        var startInfo = new ProcessStartInfo(Type) {
+            ArgumentList = { "-o", "StrictHostKeyChecking=no", $"{user}@{host}", command },
             RedirectStandardOutput = true,
             RedirectStandardError = true,
-        });
+        };
+        // ssh takes no password in its target: sshpass types it in from SSHPASS.
+        if (_options.Password != null) {
+            startInfo.ArgumentList.Insert(0, "-e");
+            startInfo.ArgumentList.Insert(1, Type);
+            startInfo.FileName = "sshpass";
+            startInfo.Environment["SSHPASS"] = _options.Password;
+        }
+
+        using var process = Process.Start(startInfo);
+        using var kill = cancellationToken.Register(() => process.Kill());
         Console.WriteLine($"Executing system command: {process.StartInfo.FileName} {user}@{host}");
+        var output = process.StandardOutput.ReadToEndAsync(cancellationToken);
+        var error = process.StandardError.ReadToEndAsync(cancellationToken);
         await process.WaitForExitAsync(cancellationToken);
 
         var result = new SystemCommandResult();
 
-        result.Output = await process.StandardOutput.ReadToEndAsync(cancellationToken);
-        result.Error = await process.StandardError.ReadToEndAsync(cancellationToken);
+        result.Output = await output;
+        result.Error = await error;
         result.ExitCode = process.ExitCode;
         result.Success = process.ExitCode == 0;
 
@@ -38,7 +48,7 @@ public class SSHSystemCommandService : ISystemCommandService {
 
     private async Task<string> GetHostIp(CancellationToken cancellationToken) {
         if (hostIp == null) {
-            Process process = Process.Start(new ProcessStartInfo("sh") {
+            using Process process = Process.Start(new ProcessStartInfo("sh") {
                 Arguments = "-c \"ip route\"",
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,

@@ -9,17 +9,20 @@ public class SystemCommandService : ISystemCommandService {
     }
 
     public async Task<SystemCommandResult> Run(string command, CancellationToken cancellationToken) {
-        var process = Process.Start(new ProcessStartInfo("sh") {
-            Arguments = $"-c \"{command}\"",
+        using var process = Process.Start(new ProcessStartInfo("sh") {
+            ArgumentList = { "-c", command },
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         });
+        using var kill = cancellationToken.Register(() => process.Kill());
+        var output = process.StandardOutput.ReadToEndAsync(cancellationToken);
+        var error = process.StandardError.ReadToEndAsync(cancellationToken);
         await process.WaitForExitAsync(cancellationToken);
 
         var result = new SystemCommandResult();
 
-        result.Output = await process.StandardOutput.ReadToEndAsync(cancellationToken);
-        result.Error = await process.StandardError.ReadToEndAsync(cancellationToken);
+        result.Output = await output;
+        result.Error = await error;
         result.ExitCode = process.ExitCode;
         result.Success = process.ExitCode == 0;
 

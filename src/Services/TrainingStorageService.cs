@@ -42,9 +42,8 @@ public sealed class TrainingStorageService : ITrainingStorageService {
         if (commitFile.Exists) return Result.Fail(new TrainingStorageServiceTrainingAlreadyCommitedError());
         var file = GetEntryFile(directory, entryId);
         if (file == null || !file.Exists) return Result.Fail(new TrainingStorageServiceEntryNotRegisteredError());
-        var stream = file.Open(FileMode.Append);
+        await using var stream = file.Open(FileMode.Append);
         await data.CopyToAsync(stream);
-        await stream.DisposeAsync();
         return Result.Ok();
     }
 

@@ -325,7 +325,7 @@ public class FacilityController : ControllerBase
     ///     Gets name of facility for either privacy policy purposes and login screen purposes.
     /// </summary>
     [HttpGet("{facilityId:guid}/name")]
-    [Authorize]
+    [AllowAnonymous]
     [Produces(MediaTypeNames.Application.Json)]
     [ProducesResponseType(typeof(FacilityNameResponseDto), StatusCodes.Status200OK)]
     [ProducesResponseType(StatusCodes.Status401Unauthorized)]
