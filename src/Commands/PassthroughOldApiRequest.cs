@@ -33,7 +33,7 @@ public sealed class PassthroughOldApiRequestHandler : ICommandHandler<Passthroug
     {
         // The name must match the registered client exactly. An unknown name still yields a
         // client, but one without that registration's configuration.
-        var httpClient = _httpClientFactory.CreateClient("PassThrou");
+        var httpClient = _httpClientFactory.CreateClient("ApiPassthrough");
         // Forwards the current HTTP request as it stands. Success is always reported afterwards,
         // so failures surface only as exceptions.
         await httpClient.SendProxyRequestAsync(_httpContextAccessor.HttpContext, cancellationToken);

@@ -7,7 +7,7 @@ public static class HttpClients
 {
     public static IServiceCollection AddHttpClients(this IServiceCollection services)
     {
-        services.AddHttpClient("PassThrou", (s, c) =>
+        services.AddHttpClient("ApiPassthrough", (s, c) =>
         {
             var baseAddress = s.GetRequiredService<IConfiguration>().GetConnectionString("ApiPassthrough");
             // A missing ApiPassthrough connection string fails when this client is first created,

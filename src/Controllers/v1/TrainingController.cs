@@ -289,7 +289,7 @@ public class TrainingController : ControllerBase
     [ProducesResponseType(400)]
     public async Task<IActionResult> PrepareTrainingDataEntries(
         [FromRoute] Guid trainingId,
-        [FromBody] TrainingDataEntryRqeuestDto body,
+        [FromBody] TrainingDataEntryRequestDto body,
         CancellationToken token)
     {
         var result = await _mediator.Send(

@@ -16,7 +16,7 @@ public class UpdateTrainingRequestDto
     public string? Data { get; set; }
 }
 
-public class TrainingDataEntryRqeuestDto
+public class TrainingDataEntryRequestDto
 {
     public string[] Ids { get; set; } = Array.Empty<string>();
 }
