@@ -68,9 +68,9 @@ public class TrainingController : ControllerBase
     {
         var result = await _mediator.Send(
             new CreateTraining(
-                request.PatentId,
+                request.PatientId,
                 request.TrainingTemplateId,
-                request.ScheduletDate,
+                request.ScheduledDate,
                 request.Comment),
             token);
 

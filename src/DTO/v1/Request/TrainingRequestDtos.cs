@@ -1,10 +1,14 @@
+using System.Text.Json.Serialization;
+
 namespace WelreNo.CyleZo.API.DTO.v1.Request;
 
 public class CreateTrainingRequestDto
 {
-    public Guid PatentId { get; set; }
+    [JsonPropertyName("patentId")]
+    public Guid PatientId { get; set; }
     public Guid TrainingTemplateId { get; set; }
-    public DateTime? ScheduletDate { get; set; }
+    [JsonPropertyName("scheduletDate")]
+    public DateTime? ScheduledDate { get; set; }
     public string? Comment { get; set; }
 }
 
