@@ -31,9 +31,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}")]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(typeof(TrainingResponseDto), 200)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(typeof(TrainingResponseDto), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> Get(
         [FromRoute] Guid trainingId,
         CancellationToken token)
@@ -58,10 +58,10 @@ public class TrainingController : ControllerBase
     [HttpPost]
     [Authorize]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(typeof(TrainingResponseDto), 201)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
-    [ProducesResponseType(typeof(Validation.ApiValidationProblemDetails), 422)]
+    [ProducesResponseType(typeof(TrainingResponseDto), StatusCodes.Status201Created)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
+    [ProducesResponseType(typeof(Validation.ApiValidationProblemDetails), StatusCodes.Status422UnprocessableEntity)]
     public async Task<IActionResult> Create(
         [FromBody] CreateTrainingRequestDto request,
         CancellationToken token)
@@ -102,11 +102,11 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}")]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(typeof(TrainingResponseDto), 200)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(403)]
-    [ProducesResponseType(404)]
-    [ProducesResponseType(typeof(Validation.ApiValidationProblemDetails), 422)]
+    [ProducesResponseType(typeof(TrainingResponseDto), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
+    [ProducesResponseType(typeof(Validation.ApiValidationProblemDetails), StatusCodes.Status422UnprocessableEntity)]
     public async Task<IActionResult> Update(
         [FromRoute] Guid trainingId,
         [FromBody] UpdateTrainingRequestDto body,
@@ -147,9 +147,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/start")]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(204)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status204NoContent)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> Start(
         [FromRoute] Guid trainingId,
         CancellationToken token)
@@ -175,9 +175,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/finish")]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(204)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status204NoContent)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> Finish(
         [FromRoute] Guid trainingId,
         CancellationToken token)
@@ -203,9 +203,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("recent/{userProfileId:guid}")]
     [Produces(MediaTypeNames.Application.Json)]
-    [ProducesResponseType(typeof(PagedPayloadDto<TrainingResponseDto>), 200)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(typeof(PagedPayloadDto<TrainingResponseDto>), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> GetRecentTrainings(
         [FromQuery] PageableDto pageable,
         [FromRoute] Guid userProfileId,
@@ -233,9 +233,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/entry/{entryId}")]
     [Produces("application/octet-stream")]
-    [ProducesResponseType(typeof(byte[]), 200)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(typeof(byte[]), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> GetTrainingDataEntry(
         [FromRoute] Guid trainingId,
         [FromRoute] string entryId,
@@ -262,8 +262,8 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/entry/{entryId}")]
     [Produces("application/json")]
-    [ProducesResponseType(typeof(TrainingDataEntryResponseDto), 200)]
-    [ProducesResponseType(400)]
+    [ProducesResponseType(typeof(TrainingDataEntryResponseDto), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<IActionResult> PrepareTrainingDataEntry(
         [FromRoute] Guid trainingId,
         [FromRoute] string entryId,
@@ -285,8 +285,8 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/entries")]
     [Produces("application/json")]
-    [ProducesResponseType(typeof(List<TrainingDataEntryResponseDto>), 200)]
-    [ProducesResponseType(400)]
+    [ProducesResponseType(typeof(List<TrainingDataEntryResponseDto>), StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
     public async Task<IActionResult> PrepareTrainingDataEntries(
         [FromRoute] Guid trainingId,
         [FromBody] TrainingDataEntryRequestDto body,
@@ -308,9 +308,9 @@ public class TrainingController : ControllerBase
     [Authorize]
     [Route("{trainingId:guid}/entry/{entryId}")]
     [Consumes("application/octet-stream")]
-    [ProducesResponseType(typeof(TrainingResponseDto), 204)]
-    [ProducesResponseType(400)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(typeof(TrainingResponseDto), StatusCodes.Status204NoContent)]
+    [ProducesResponseType(StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     public async Task<IActionResult> UploadTrainingDataUrls(
         [FromRoute] Guid trainingId,
         [FromRoute] string entryId,
