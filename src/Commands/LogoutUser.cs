@@ -33,7 +33,6 @@ public class LogoutUserHandler : ICommandHandler<LogoutUser>
     // Process the request
     public async ValueTask<Result> Handle(LogoutUser request, CancellationToken cancellationToken)
     {
-        // Process the request
         await _sessionManager.DisposeSessionAsync(cancellationToken);
         // Clears the cookie-scheme sign-in only after the server session has been disposed, so a
         // single logout ends both the stored session and the client's authentication cookie.

@@ -62,7 +62,6 @@ public sealed class PrepareTrainingDataEntriesHandler : ICommandHandler<PrepareT
             });
         }
 
-        // Process the request
         return entries;
     }
 }
