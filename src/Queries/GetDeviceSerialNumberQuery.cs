@@ -21,10 +21,9 @@ public class GetDeviceSerialNumberHandler : IQueryHandler<GetDeviceSerialNumber,
     {
         // The serial number comes from the device service, not the database. This handler has no
         // failure path of its own, so whatever the service returns is wrapped as success.
-        var result = new DeviceSerialNumberResponseDto();
-
-        result.SerialNumber = await _deviceSerialNumberService.GetSerialNumberAsync(cancellationToken);
-
-        return result.ToResult();
+        return new DeviceSerialNumberResponseDto
+        {
+            SerialNumber = await _deviceSerialNumberService.GetSerialNumberAsync(cancellationToken)
+        }.ToResult();
     }
 }

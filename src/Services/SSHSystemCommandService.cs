@@ -36,14 +36,12 @@ public class SSHSystemCommandService : ISystemCommandService {
         var error = process.StandardError.ReadToEndAsync(cancellationToken);
         await process.WaitForExitAsync(cancellationToken);
 
-        var result = new SystemCommandResult();
-
-        result.Output = await output;
-        result.Error = await error;
-        result.ExitCode = process.ExitCode;
-        result.Success = process.ExitCode == 0;
-
-        return result;
+        return new SystemCommandResult {
+            Output = await output,
+            Error = await error,
+            ExitCode = process.ExitCode,
+            Success = process.ExitCode == 0,
+        };
     }
 
     private async Task<string> GetHostIp(CancellationToken cancellationToken) {
@@ -63,7 +61,7 @@ public class SSHSystemCommandService : ISystemCommandService {
             } while (line != null && hostIp == null);
 
             await process.WaitForExitAsync(cancellationToken);
-            var error = await process.StandardOutput.ReadToEndAsync(cancellationToken);
+            await process.StandardOutput.ReadToEndAsync(cancellationToken);
         }
 
         return hostIp!;

@@ -19,13 +19,11 @@ public class SystemCommandService : ISystemCommandService {
         var error = process.StandardError.ReadToEndAsync(cancellationToken);
         await process.WaitForExitAsync(cancellationToken);
 
-        var result = new SystemCommandResult();
-
-        result.Output = await output;
-        result.Error = await error;
-        result.ExitCode = process.ExitCode;
-        result.Success = process.ExitCode == 0;
-
-        return result;
+        return new SystemCommandResult {
+            Output = await output,
+            Error = await error,
+            ExitCode = process.ExitCode,
+            Success = process.ExitCode == 0,
+        };
     }
 }

@@ -70,8 +70,7 @@ public sealed class TrainingStorageService : ITrainingStorageService {
         var commitFile = directory.GetFile(TrainingDataCommitFileName);
         var file = GetEntryFile(directory, entryId);
         if (!commitFile.Exists || file == null || !file.Exists) return Result.Fail(new TrainingStorageServiceEntryNotRegisteredError());
-        var stream = file.OpenRead();
-        return stream;
+        return file.OpenRead();
     }
 
     private IFileInfo? GetEntryFile(IDirectoryInfo directory, string entryId) {
