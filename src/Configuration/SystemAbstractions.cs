@@ -37,7 +37,7 @@ public static class SystemAbstractions
         services.AddSingleton<ISystemCommandService>(p =>
         {
             var systemCommandOptions = p.GetRequiredService<IOptions<SystemCommandOptions>>();
-            if(systemCommandOptions.Value.Type == "ssh")
+            if(systemCommandOptions.Value.Type == SSHSystemCommandService.Type)
             {
                 return new SSHSystemCommandService(systemCommandOptions.Value);
             }
