@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Http;
-
 namespace WelreNo.CyleZo.API.Extensions;
 
 public static class ProxyExtensions

@@ -6,10 +6,6 @@ namespace WelreNo.CyleZo.API.Validation;
 /// <summary>The 422 body: each field with the messages of its failed rules.</summary>
 public class ApiValidationProblemDetails : ValidationProblemDetails
 {
-    public ApiValidationProblemDetails()
-    {
-    }
-
     public ApiValidationProblemDetails(IEnumerable<ValidationFailure> failures)
         : base(failures.GroupBy(f => f.PropertyName)
             .ToDictionary(g => g.Key, g => g.Select(f => f.ErrorMessage).ToArray()))

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.IO.Abstractions;
-using Microsoft.Extensions.Configuration;
 
 namespace WelreNo.CyleZo.API.Options.Configurations;
 
